@@ -192,16 +192,32 @@ public static class AttributeAnalyzer
             var arg = attribute.ConstructorArguments[i];
             // Constructor arguments are keyed "arg0", "arg1" and so on; a named argument with the
             // same key would overwrite one of them.
-            result[$"arg{i}"] = arg.IsNull ? null : arg.Value;
+            result[$"arg{i}"] = ToArgumentValue(arg);
         }
 
         // 命名参数
         foreach (var namedArg in attribute.NamedArguments)
         {
-            result[namedArg.Key] = namedArg.Value.IsNull ? null : namedArg.Value.Value;
+            result[namedArg.Key] = ToArgumentValue(namedArg.Value);
         }
 
         return result;
+    }
+
+    /// <summary>
+    /// An array argument, whose Value Roslyn refuses, becomes an array of its non-null elements'
+    /// values, as GetConstructorArgumentArray reads them.
+    /// </summary>
+    private static object ToArgumentValue(TypedConstant arg)
+    {
+        if (arg.IsNull)
+        {
+            return null;
+        }
+
+        return arg.Kind == TypedConstantKind.Array
+            ? arg.Values.Where(v => !v.IsNull).Select(v => v.Value).ToArray()
+            : arg.Value;
     }
 
     #endregion

@@ -79,7 +79,7 @@ public static class ErrorCodeAnalyzer
         return new ErrorCodeContainerModel
         {
             ClassName = classSymbol.Name,
-            Namespace = classSymbol.ContainingNamespace?.ToDisplayString() ?? "",
+            Namespace = TypeAnalyzer.GetNamespace(classSymbol) ?? "",
             Module = module,
             ErrorCodes = errorCodes
         };

@@ -58,7 +58,7 @@ public static class ProtoContractAnalyzer
 
         return new ProtoMessageModel
         {
-            Namespace = typeSymbol.ContainingNamespace?.ToDisplayString() ?? "",
+            Namespace = TypeAnalyzer.GetNamespace(typeSymbol) ?? "",
             ClassName = typeSymbol.Name,
             FullTypeName = typeSymbol.ToDisplayString(),
             ProtoName = protoName,
@@ -150,7 +150,7 @@ public static class ProtoContractAnalyzer
 
         // Nested messages and enums are named by the simple type name, so equal names in different
         // namespaces collide.
-        if (AttributeAnalyzer.HasAttribute(actualType, ProtoContractAttributeName))
+        if (actualType.TypeKind != TypeKind.Enum && AttributeAnalyzer.HasAttribute(actualType, ProtoContractAttributeName))
             return new TypeInfo(actualType.Name, isNullable, false, null, true);
 
         if (actualType.TypeKind == TypeKind.Enum)

@@ -57,7 +57,7 @@ public static class ProtoEnumAnalyzer
 
         return new ProtoEnumModel
         {
-            Namespace = typeSymbol.ContainingNamespace?.ToDisplayString() ?? "",
+            Namespace = TypeAnalyzer.GetNamespace(typeSymbol) ?? "",
             EnumName = typeSymbol.Name,
             FullTypeName = typeSymbol.ToDisplayString(),
             ProtoName = protoName,

@@ -15,12 +15,13 @@ public static class ErrorCodeEmitter
     /// </summary>
     public static string EmitCSharp(IReadOnlyList<ErrorCodeContainerModel> containers, Abstractions.GeneratorContext context)
     {
-        var builder = new CodeBuilder();
+        var builder = new CodeBuilder(context.IndentString);
 
         var header = FileHeaderTemplate.Instance.Render(new FileHeaderModel
         {
             GeneratorName = context.GeneratorName,
             GeneratorVersion = context.GeneratorVersion,
+            Timestamp = context.EmitTimestamp ? DateTime.Now : null,
             EnableNullable = context.EmitNullableDirective,
             Usings = new[] { "System", "System.Collections.Generic", "System.Collections.Frozen" }
         });
@@ -29,7 +30,8 @@ public static class ErrorCodeEmitter
         using (builder.Namespace(context.RootNamespace))
         {
             builder.Summary("编译时生成的错误码映射", "提供错误码到描述的快速查找");
-            builder.GeneratedCodeAttribute(context.GeneratorName, context.GeneratorVersion);
+            if (context.EmitGeneratedCodeAttribute)
+                builder.GeneratedCodeAttribute(context.GeneratorName, context.GeneratorVersion);
 
             using (builder.Class("public static", "GeneratedErrorCodes"))
             {
@@ -57,7 +59,7 @@ public static class ErrorCodeEmitter
 
                 builder.AppendLine();
                 builder.Summary("获取错误码信息");
-                builder.AppendLine("public static ErrorCodeInfo? GetInfo(int code) => _codes.GetValueOrDefault(code);");
+                builder.AppendLine("public static ErrorCodeInfo? GetInfo(int code) => _codes.TryGetValue(code, out var info) ? info : null;");
 
                 builder.AppendLine();
                 builder.Summary("获取错误描述");

@@ -17,12 +17,13 @@ public static class ProtoConfigEmitter
         IReadOnlyList<ProtoEnumModel> enums,
         Abstractions.GeneratorContext context)
     {
-        var builder = new CodeBuilder();
+        var builder = new CodeBuilder(context.IndentString);
 
         var header = FileHeaderTemplate.Instance.Render(new FileHeaderModel
         {
             GeneratorName = context.GeneratorName,
             GeneratorVersion = context.GeneratorVersion,
+            Timestamp = context.EmitTimestamp ? DateTime.Now : null,
             EnableNullable = context.EmitNullableDirective,
             Usings = new[] { "System", "ProtoBuf", "ProtoBuf.Meta" }
         });
@@ -31,7 +32,8 @@ public static class ProtoConfigEmitter
         using (builder.Namespace(context.RootNamespace))
         {
             builder.Summary("编译时生成的 Protobuf 类型配置", "自动配置字段编号，无需手动标记 [ProtoMember]");
-            builder.GeneratedCodeAttribute(context.GeneratorName, context.GeneratorVersion);
+            if (context.EmitGeneratedCodeAttribute)
+                builder.GeneratedCodeAttribute(context.GeneratorName, context.GeneratorVersion);
 
             using (builder.Class("public static", "GeneratedProtoConfig"))
             {

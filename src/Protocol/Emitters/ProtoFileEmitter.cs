@@ -105,12 +105,14 @@ public static class ProtoFileEmitter
         var typeNameToNamespace = new Dictionary<string, string>();
         var typeNameToAssembly = new Dictionary<string, string>();
 
-        foreach (var msg in allMessages)
+        // Walk each assembly's own list, since the maps above keep only the last assembly of a name
+        foreach (var (assemblyName, messages, _) in assembliesData)
+        foreach (var msg in messages)
         {
             if (typeNameToNamespace.TryGetValue(msg.ProtoName, out var existingNamespace))
             {
                 // Check if it's the same namespace and assembly (duplicate definition)
-                var sameAssembly = typeNameToAssembly[msg.ProtoName] == messageToAssembly[msg.ProtoName];
+                var sameAssembly = typeNameToAssembly[msg.ProtoName] == assemblyName;
                 var sameNamespace = existingNamespace == msg.Namespace;
 
                 if (!sameNamespace || !sameAssembly)
@@ -118,20 +120,21 @@ public static class ProtoFileEmitter
                     throw new InvalidOperationException(
                         $"Proto type name conflict: '{msg.ProtoName}' exists in:\n" +
                         $"  - {existingNamespace} (Assembly: {typeNameToAssembly[msg.ProtoName]})\n" +
-                        $"  - {msg.Namespace} (Assembly: {messageToAssembly[msg.ProtoName]})\n" +
+                        $"  - {msg.Namespace} (Assembly: {assemblyName})\n" +
                         $"Please use different type names or organize types in separate namespaces.");
                 }
             }
 
             typeNameToNamespace[msg.ProtoName] = msg.Namespace;
-            typeNameToAssembly[msg.ProtoName] = messageToAssembly[msg.ProtoName];
+            typeNameToAssembly[msg.ProtoName] = assemblyName;
         }
 
-        foreach (var enm in allEnums)
+        foreach (var (assemblyName, _, enums) in assembliesData)
+        foreach (var enm in enums)
         {
             if (typeNameToNamespace.TryGetValue(enm.ProtoName, out var existingNamespace))
             {
-                var sameAssembly = typeNameToAssembly[enm.ProtoName] == enumToAssembly[enm.ProtoName];
+                var sameAssembly = typeNameToAssembly[enm.ProtoName] == assemblyName;
                 var sameNamespace = existingNamespace == enm.Namespace;
 
                 if (!sameNamespace || !sameAssembly)
@@ -139,12 +142,12 @@ public static class ProtoFileEmitter
                     throw new InvalidOperationException(
                         $"Proto type name conflict: '{enm.ProtoName}' exists in:\n" +
                         $"  - {existingNamespace} (Assembly: {typeNameToAssembly[enm.ProtoName]})\n" +
-                        $"  - {enm.Namespace} (Assembly: {enumToAssembly[enm.ProtoName]})");
+                        $"  - {enm.Namespace} (Assembly: {assemblyName})");
                 }
             }
 
             typeNameToNamespace[enm.ProtoName] = enm.Namespace;
-            typeNameToAssembly[enm.ProtoName] = enumToAssembly[enm.ProtoName];
+            typeNameToAssembly[enm.ProtoName] = assemblyName;
         }
 
         // Group by Assembly + Namespace combination
