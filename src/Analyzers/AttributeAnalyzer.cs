@@ -138,9 +138,8 @@ public static class AttributeAnalyzer
         }
 
         var arg = attribute.ConstructorArguments[index];
-        // IsDefault covers a constant that is not an array, whose Values is a default
-        // ImmutableArray and would throw if enumerated.
-        if (arg.IsNull || arg.Values.IsDefault)
+        // A constant that is not an array gives an empty result, since Roslyn refuses its Values.
+        if (arg.IsNull || arg.Kind != TypedConstantKind.Array)
         {
             return Array.Empty<T>();
         }

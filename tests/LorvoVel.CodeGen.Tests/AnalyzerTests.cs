@@ -87,6 +87,7 @@ public class AnalyzerTests
         Assert.Null(AttributeAnalyzer.GetConstructorArgument<string>(tag, 5));
         Assert.Equal(new object[] { 1, "two" }, AttributeAnalyzer.GetConstructorArgumentArray<object>(tag, 1));
         Assert.Empty(AttributeAnalyzer.GetConstructorArgumentArray<object>(tag, 9));
+        Assert.Empty(AttributeAnalyzer.GetConstructorArgumentArray<object>(tag, 0));
         Assert.Equal(3, AttributeAnalyzer.GetNamedArgument<int>(tag, "Level"));
         Assert.Equal(0, AttributeAnalyzer.GetNamedArgument<int>(tag, "Missing"));
         Assert.Equal(SpecialType.System_Int32, AttributeAnalyzer.GetConstructorArgumentType(typeTag, 0).SpecialType);
