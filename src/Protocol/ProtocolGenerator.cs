@@ -36,7 +36,7 @@ public sealed class ProtocolGenerator : IIncrementalGenerator
             .Collect();
 
         var enums = context.SyntaxProvider
-            .ForAttributeWithMetadataName(ProtoContractAnalyzer.ProtoContractAttributeName,
+            .ForAttributeWithMetadataName(ProtoEnumAnalyzer.ProtoContractAttributeName,
                 static (node, _) => node is EnumDeclarationSyntax, ProtoEnumAnalyzer.Analyze)
             .Where(static model => model is not null)
             .Collect();

@@ -23,13 +23,13 @@ public class EmitterTests
         },
     };
 
-    private static ProtoFieldModel Field(int number, string name, string protoType, bool nullable = false) => new()
+    internal static ProtoFieldModel Field(int number, string name, string protoType, bool nullable = false) => new()
     {
         PropertyName = name, ProtoFieldName = name.ToLowerInvariant(), FieldNumber = number, TypeName = protoType,
         ProtoTypeName = protoType, IsNullable = nullable,
     };
 
-    private static ProtoMessageModel Message(string ns, string name, params ProtoFieldModel[] fields) => new()
+    internal static ProtoMessageModel Message(string ns, string name, params ProtoFieldModel[] fields) => new()
     {
         Namespace = ns, ClassName = name, FullTypeName = ns + "." + name, ProtoName = name,
         Fields = new EquatableArray<ProtoFieldModel>(fields),

@@ -86,16 +86,8 @@ public class TemplateAndModelTests
         Assert.Equal(0, a.TypeArguments.Length);
     }
 
-    private static ProtoFieldModel Field(int number) => new()
-    {
-        PropertyName = "Id", ProtoFieldName = "id", FieldNumber = number, TypeName = "int", ProtoTypeName = "int32",
-    };
-
-    private static ProtoMessageModel Message(params int[] numbers) => new()
-    {
-        Namespace = "N", ClassName = "M", FullTypeName = "N.M", ProtoName = "M",
-        Fields = new EquatableArray<ProtoFieldModel>(numbers.Select(Field).ToArray()),
-    };
+    private static ProtoMessageModel Message(params int[] numbers) =>
+        EmitterTests.Message("N", "M", numbers.Select(n => EmitterTests.Field(n, "Id", "int32")).ToArray());
 
     private static ProtoEnumModel Enum(params int[] values) => new()
     {
