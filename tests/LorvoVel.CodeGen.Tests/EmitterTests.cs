@@ -153,7 +153,8 @@ public class EmitterTests
     public void ProtoFileEmitter_EmitByNamespace_writes_a_file_per_namespace_with_imports()
     {
         var files = ProtoFileEmitter.EmitByNamespace(
-            new[] { Message("Game.Common", "Vec", Field(1, "X", "float")), Message("Game.Battle", "Hit", Field(1, "At", "Vec"), Field(2, "Ids", "repeated int32")) },
+            new[] { Message("Game.Common", "Vec", Field(1, "X", "float")), Message("Game.Battle", "Hit", Field(1, "At", "Vec"), Field(2, "Ids", "repeated int32"),
+                Field(3, "Path", "repeated Vec"), Field(4, "ByName", "map<string, Vec>"), Field(5, "Rank", "Rank")) },
             new[] { Enum("Game.Battle", "Rank") }, "game", "Game.Contract.Server");
 
         Assert.Equal(new[] { "contract_battle.proto", "contract_common.proto" }, files.Keys.Order());
@@ -162,6 +163,13 @@ public class EmitterTests
         Assert.Contains("import \"contract_common.proto\";", battle);
         Assert.Contains("enum Rank {", battle);
         Assert.Single(battle.Split('\n'), line => line.StartsWith("import "));
+        Assert.Contains("""
+                game.game_common.Vec at = 1;
+                repeated int32 ids = 2;
+                repeated game.game_common.Vec path = 3;
+                map<string, game.game_common.Vec> byname = 4;
+                Rank rank = 5;
+            """, battle.ReplaceLineEndings("\n"));
         Assert.DoesNotContain("import", files["contract_common.proto"]);
     }
 
@@ -173,11 +181,18 @@ public class EmitterTests
     public void ProtoFileEmitter_EmitByNamespaceMultiAssembly_splits_by_assembly_and_guards_names()
     {
         var files = EmitMulti(
-            ("Game.Server", new[] { Message("Game.Common", "Foo", Field(1, "Id", "int32")), Message("Game.Login", "Login", Field(1, "Foo", "Foo")) }),
+            ("Game.Server", new[] { Message("Game.Common", "Foo", Field(1, "Id", "int32")), Message("Game.Login", "Token", Field(1, "Id", "int32")),
+                Message("Game.Login", "Login", Field(1, "Foo", "Foo"), Field(2, "Foos", "repeated Foo"), Field(3, "ById", "map<int32, Foo>"), Field(4, "Token", "Token")) }),
             ("Game.Client", new[] { Message("Game.Common", "Bar", Field(1, "Id", "int32")) }));
         Assert.Equal(new[] { "client_game_common.proto", "game_common.proto", "game_login.proto" }, files.Keys.Order());
         Assert.Contains("message Bar {", files["client_game_common.proto"]);
         Assert.Contains("import \"game_common.proto\";", files["game_login.proto"]);
+        Assert.Contains("""
+                game.game_common.Foo foo = 1;
+                repeated game.game_common.Foo foos = 2;
+                map<int32, game.game_common.Foo> byid = 3;
+                Token token = 4;
+            """, files["game_login.proto"].ReplaceLineEndings("\n"));
 
         var sameTwice = EmitMulti(("Game.Server", new[] { Message("Game.Common", "Foo", Field(1, "Id", "int32")), Message("Game.Common", "Foo", Field(1, "Id", "int32")) }));
         Assert.Equal("game_common.proto", Assert.Single(sameTwice.Keys));

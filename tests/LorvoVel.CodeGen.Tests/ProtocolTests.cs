@@ -82,8 +82,8 @@ public class ProtocolTests
         var models = TestCompiler.Analyze(Usings + """
             namespace Game
             {
-                [ProtoContract] public enum Color { Red, DarkBlue }
-                [ProtoContract] public class Inner { [ProtoMember(1)] public int Id { get; set; } }
+                [ProtoContract(Name = "Colour")] public enum Color { Red, DarkBlue }
+                [ProtoContract(Name = "inner_item")] public class Inner { [ProtoMember(1)] public int Id { get; set; } }
                 [ProtoContract(Name = "Backpack")]
                 public class Bag
                 {
@@ -107,9 +107,9 @@ public class ProtocolTests
         {
             "1 user_id2_name string optional",
             "2 tags repeated string list:string",
-            "3 items_by_id map<string, Inner>",
-            "4 main Inner optional nested",
-            "5 color Color",
+            "3 items_by_id map<string, inner_item>",
+            "4 main inner_item optional nested",
+            "5 color Colour",
             "6 raw_data bytes",
             "9 maybe_count int32 optional",
         }, bag.Fields.Select(f => $"{f.FieldNumber} {f.ProtoFieldName} {f.ProtoTypeName}"

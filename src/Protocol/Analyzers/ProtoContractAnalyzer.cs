@@ -148,15 +148,23 @@ public static class ProtoContractAnalyzer
         if (protoType != null)
             return new TypeInfo(protoType, isNullable, false, null, false);
 
-        // Nested messages and enums are named by the simple type name, so equal names in different
-        // namespaces collide.
+        // Nested messages and enums are named by the proto name they are declared under.
         if (actualType.TypeKind != TypeKind.Enum && AttributeAnalyzer.HasAttribute(actualType, ProtoContractAttributeName))
-            return new TypeInfo(actualType.Name, isNullable, false, null, true);
+            return new TypeInfo(GetProtoName(actualType), isNullable, false, null, true);
 
         if (actualType.TypeKind == TypeKind.Enum)
-            return new TypeInfo(actualType.Name, isNullable, false, null, false);
+            return new TypeInfo(GetProtoName(actualType), isNullable, false, null, false);
 
         return null;
+    }
+
+    /// <summary>
+    /// The contract attribute's Name, else the type name, as the message and enum analyzers read it.
+    /// </summary>
+    private static string GetProtoName(ITypeSymbol type)
+    {
+        var attr = AttributeAnalyzer.GetAttribute(type, ProtoContractAttributeName);
+        return (attr != null ? AttributeAnalyzer.GetNamedArgument<string>(attr, "Name") : null) ?? type.Name;
     }
 
     private static string? GetProtoType(ITypeSymbol type)

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using LorvoVel.CodeGen.Models;
 using LorvoVel.CodeGen.Protocol.Models;
 
 namespace LorvoVel.CodeGen.Protocol.Emitters;
@@ -217,12 +218,10 @@ public static class ProtoFileEmitter
                 key.Namespace);
 
             // Package name: maintain base package name hierarchy using sub-namespaces
-            var packageName = string.IsNullOrEmpty(key.Namespace)
-                ? basePackageName
-                : $"{basePackageName}.{key.Namespace.ToLowerInvariant().Replace(".", "_")}";
+            var packageName = GetPackageName(basePackageName, key.Namespace);
 
-            // Generate file content with imports
-            var content = EmitWithImports(messages, enums, packageName, key.Namespace, imports);
+            // Generate file content with imports, types of other namespaces qualified by their package
+            var content = EmitWithImports(QualifyForeignTypes(messages, typeNameToNamespace, key.Namespace, basePackageName), enums, packageName, key.Namespace, imports);
             results[fileName] = content;
         }
 
@@ -276,7 +275,7 @@ public static class ProtoFileEmitter
         // 4. Generate separate file for each namespace
         foreach (var ns in allNamespaces)
         {
-            var packageName = string.IsNullOrEmpty(ns) ? basePackageName : $"{basePackageName}.{ns.ToLowerInvariant().Replace(".", "_")}";
+            var packageName = GetPackageName(basePackageName, ns);
             var fileName = GenerateFileName(ns, filePrefix);
 
             var nsMessages = groupedMessages.TryGetValue(ns, out var msgs) ? msgs : new List<ProtoMessageModel>();
@@ -285,11 +284,44 @@ public static class ProtoFileEmitter
             // Analyze dependencies (find other namespaces referenced by this namespace)
             var imports = AnalyzeDependencies(nsMessages, typeToNamespace, namespaceToFile, ns);
 
-            var content = EmitWithImports(nsMessages, nsEnums, packageName, ns, imports);
+            var content = EmitWithImports(QualifyForeignTypes(nsMessages, typeToNamespace, ns, basePackageName), nsEnums, packageName, ns, imports);
             results[fileName] = content;
         }
 
         return results;
+    }
+
+    /// <summary>
+    /// Package of a namespace: the base package, followed by the namespace in lower case with dots as underscores
+    /// </summary>
+    private static string GetPackageName(string basePackageName, string ns)
+    {
+        return string.IsNullOrEmpty(ns) ? basePackageName : $"{basePackageName}.{ns.ToLowerInvariant().Replace(".", "_")}";
+    }
+
+    /// <summary>
+    /// Qualify field types of another namespace by that namespace's package, since protoc looks a bare
+    /// name up only in the current package and its parents
+    /// </summary>
+    private static List<ProtoMessageModel> QualifyForeignTypes(
+        IReadOnlyList<ProtoMessageModel> messages,
+        Dictionary<string, string> typeToNamespace,
+        string currentNamespace,
+        string basePackageName)
+    {
+        return messages.Select(message => message with
+        {
+            Fields = new EquatableArray<ProtoFieldModel>(message.Fields.Select(field =>
+            {
+                // The referenced type is the last one in the field type (plain, repeated element or map value)
+                var typeName = ExtractTypeName(field.ProtoTypeName);
+                if (IsBuiltInType(typeName) || !typeToNamespace.TryGetValue(typeName, out var typeNamespace) || typeNamespace == currentNamespace)
+                    return field;
+
+                var index = field.ProtoTypeName.LastIndexOf(typeName, StringComparison.Ordinal);
+                return field with { ProtoTypeName = field.ProtoTypeName.Insert(index, GetPackageName(basePackageName, typeNamespace) + ".") };
+            }).ToArray()),
+        }).ToList();
     }
 
     /// <summary>
