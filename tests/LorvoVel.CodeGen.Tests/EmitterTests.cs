@@ -97,6 +97,8 @@ public class EmitterTests
             }
 
             """, ErrorCodeEmitter.EmitTypeScript(Containers).ReplaceLineEndings("\n"));
+        var twoLines = Containers[1] with { ErrorCodes = new[] { new ErrorCodeModel { Code = 2, Name = "Busy", Description = "Busy\r\nnow" } } };
+        Assert.Contains("    2: \"Busy\\r\\nnow\",\n", ErrorCodeEmitter.EmitTypeScript(new[] { twoLines }).ReplaceLineEndings("\n"));
     }
 
     [Fact]
@@ -104,6 +106,8 @@ public class EmitterTests
     {
         var text = ProtoConfigEmitter.Emit(new[] { Message("Game", "Pair", Field(1, "A", "int32"), Field(2, "B", "int32")) },
             new[] { Enum("Game", "Rank") }, Context).ReplaceLineEndings("\n");
+        Assert.Contains("model.Add(typeof(Game.Empty), false);\n", ProtoConfigEmitter.Emit(new[] { Message("Game", "Empty") },
+            Array.Empty<ProtoEnumModel>(), Context).ReplaceLineEndings("\n"));
         Assert.Contains("""
                             // Rank (enum)
                             model.Add(typeof(Game.Rank), true);
@@ -154,10 +158,12 @@ public class EmitterTests
     {
         var files = ProtoFileEmitter.EmitByNamespace(
             new[] { Message("Game.Common", "Vec", Field(1, "X", "float")), Message("Game.Battle", "Hit", Field(1, "At", "Vec"), Field(2, "Ids", "repeated int32"),
-                Field(3, "Path", "repeated Vec"), Field(4, "ByName", "map<string, Vec>"), Field(5, "Rank", "Rank")) },
+                Field(3, "Path", "repeated Vec"), Field(4, "ByName", "map<string, Vec>"), Field(5, "Rank", "Rank")),
+                Message("Chat.Common", "Line", Field(1, "Text", "string")) },
             new[] { Enum("Game.Battle", "Rank") }, "game", "Game.Contract.Server");
 
-        Assert.Equal(new[] { "contract_battle.proto", "contract_common.proto" }, files.Keys.Order());
+        Assert.Equal(new[] { "contract_battle.proto", "contract_chat_common.proto", "contract_common.proto" }, files.Keys.Order());
+        Assert.Contains("message Line {", files["contract_chat_common.proto"]);
         var battle = files["contract_battle.proto"];
         Assert.Contains("package game.game_battle;", battle);
         Assert.Contains("import \"contract_common.proto\";", battle);

@@ -26,7 +26,7 @@ public class ProtocolTests
             namespace Game
             {
                 [ErrorCodeContainer(Module = "Login")]
-                public static class LoginErrors { [ErrorCode("Wrong \"password\"", Category = "Auth")] public const int Wrong = 1001; }
+                public static class LoginErrors { [ErrorCode("Wrong \"password\"\nTry again", Category = "\"Auth\"")] public const int Wrong = 1001; }
                 [ErrorCodeContainer(Module = "Shop")]
                 public static class ShopErrors { [ErrorCode("No gold")] public const int NoGold = 2001; }
                 [ProtoContract] public enum Rank { Low = 0, High = 1 }
@@ -44,7 +44,8 @@ public class ProtocolTests
 
         var codes = assembly.GetType("GenSample.GeneratedErrorCodes")!;
         object? Call(string name, params object[] args) => codes.GetMethod(name)!.Invoke(null, args);
-        Assert.Equal("Wrong \"password\"", Call("GetDescription", 1001));
+        Assert.Equal("Wrong \"password\"\nTry again", Call("GetDescription", 1001));
+        Assert.Contains("Category = \"Auth\",", Call("GetInfo", 1001)!.ToString());
         Assert.Equal("未知错误(9)", Call("GetDescription", 9));
         Assert.Null(Call("GetInfo", 9));
         Assert.Equal("ErrorCodeInfo { Code = 2001, Name = NoGold, Description = No gold, Category = , Module = Shop }", Call("GetInfo", 2001)!.ToString());

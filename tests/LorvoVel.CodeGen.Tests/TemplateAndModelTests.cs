@@ -108,4 +108,19 @@ public class TemplateAndModelTests
         Assert.Equal(Enum(0, 1).Values.GetHashCode(), Enum(0, 1).Values.GetHashCode());
         Assert.NotEqual(Enum(0, 1), Enum(0, 2));
     }
+
+    [Fact]
+    public void Proto_models_differ_when_any_generated_name_or_text_differs()
+    {
+        var field = EmitterTests.Field(1, "Id", "int32");
+        Assert.All(new[] { field with { ProtoFieldName = "x" }, field with { ProtoTypeName = "int64" }, field with { IsNullable = true },
+            field with { IsList = true }, field with { ElementTypeName = "int" }, field with { IsNestedMessage = true } }, f => Assert.NotEqual(field, f));
+        Assert.All(new[] { Message(1) with { ProtoName = "X" }, Message(1) with { Namespace = "O" }, Message(1) with { ClassName = "X" },
+            Message(1) with { Description = "d" } }, m => Assert.NotEqual(Message(1), m));
+        Assert.All(new[] { Enum(0) with { ProtoName = "X" }, Enum(0) with { Namespace = "O" }, Enum(0) with { EnumName = "X" },
+            Enum(0) with { Description = "d" } }, e => Assert.NotEqual(Enum(0), e));
+        var value = Enum(0).Values[0];
+        Assert.NotEqual(value, value with { ProtoName = "W" });
+        Assert.NotEqual(value, value with { Description = "d" });
+    }
 }

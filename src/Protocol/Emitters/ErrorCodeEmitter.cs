@@ -48,7 +48,7 @@ public static class ErrorCodeEmitter
                     {
                         foreach (var error in container.ErrorCodes)
                         {
-                            builder.AppendLine($"[{error.Code}] = new ErrorCodeInfo({error.Code}, \"{error.Name}\", \"{EscapeString(error.Description)}\", \"{error.Category ?? ""}\", \"{error.Module ?? ""}\"),");
+                            builder.AppendLine($"[{error.Code}] = new ErrorCodeInfo({error.Code}, \"{error.Name}\", \"{EscapeString(error.Description)}\", \"{EscapeString(error.Category ?? "")}\", \"{EscapeString(error.Module ?? "")}\"),");
                         }
                     }
 
@@ -126,6 +126,6 @@ public static class ErrorCodeEmitter
 
     private static string EscapeString(string s)
     {
-        return s.Replace("\\", "\\\\").Replace("\"", "\\\"");
+        return s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n");
     }
 }

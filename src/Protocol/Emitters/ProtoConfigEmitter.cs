@@ -109,8 +109,8 @@ public static class ProtoConfigEmitter
     {
         builder.AppendLine($"// {message.ClassName}");
         // The false argument turns off default member discovery, so only the fields chained below
-        // get serialized.
-        builder.AppendLine($"model.Add(typeof({message.FullTypeName}), false)");
+        // get serialized. A message with no fields ends the statement here.
+        builder.AppendLine($"model.Add(typeof({message.FullTypeName}), false){(message.Fields.Length == 0 ? ";" : "")}");
         builder.Indent();
 
         var fieldCount = message.Fields.Length;

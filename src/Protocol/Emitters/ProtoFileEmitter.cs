@@ -184,8 +184,8 @@ public static class ProtoFileEmitter
 
                 if (usedFileNames.Contains(fileName))
                 {
-                    // If still conflicting, add hash suffix
-                    var hash = Math.Abs((key.Assembly + key.Namespace).GetHashCode()) % 1000;
+                    // If still conflicting, add a hash suffix that is the same in every run
+                    var hash = (key.Assembly + key.Namespace).Aggregate(17, (h, c) => (h * 31 + c) & 0x7fffffff) % 1000;
                     fileName = $"{fileBase}_{hash}.proto";
 
                     if (usedFileNames.Contains(fileName))
@@ -254,10 +254,14 @@ public static class ProtoFileEmitter
         // 2. Generate file name for each namespace
         var namespaceToFile = new Dictionary<string, string>();
         var filePrefix = GenerateFilePrefix(assemblyName);
+        var usedFileNames = new HashSet<string>();
 
         foreach (var ns in allNamespaces)
         {
             var fileName = GenerateFileName(ns, filePrefix);
+            // A namespace whose last segment is taken already is named by its whole namespace
+            if (!usedFileNames.Add(fileName))
+                usedFileNames.Add(fileName = GenerateFileName(ns.Replace('.', '_'), filePrefix));
             namespaceToFile[ns] = fileName;
         }
 
@@ -276,7 +280,7 @@ public static class ProtoFileEmitter
         foreach (var ns in allNamespaces)
         {
             var packageName = GetPackageName(basePackageName, ns);
-            var fileName = GenerateFileName(ns, filePrefix);
+            var fileName = namespaceToFile[ns];
 
             var nsMessages = groupedMessages.TryGetValue(ns, out var msgs) ? msgs : new List<ProtoMessageModel>();
             var nsEnums = groupedEnums.TryGetValue(ns, out var ens) ? ens : new List<ProtoEnumModel>();

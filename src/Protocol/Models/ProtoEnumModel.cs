@@ -38,8 +38,7 @@ public sealed record ProtoEnumModel
     public required EquatableArray<ProtoEnumValueModel> Values { get; init; }
 
     /// <summary>
-    /// Equality covers the type name and the value list. Namespace, EnumName, ProtoName and
-    /// Description are ignored, so edits to them alone look unchanged to the cache.
+    /// Equality covers every property, so an edit to any of them alone reaches the cache.
     /// </summary>
     public bool Equals(ProtoEnumModel? other)
     {
@@ -50,7 +49,8 @@ public sealed record ProtoEnumModel
 
         // Values is compared with EquatableArray's operator, so the comparison depends on that
         // type's element-wise rule.
-        return FullTypeName == other.FullTypeName && Values == other.Values;
+        return FullTypeName == other.FullTypeName && Namespace == other.Namespace && EnumName == other.EnumName &&
+               ProtoName == other.ProtoName && Description == other.Description && Values == other.Values;
     }
 
     /// <summary>
@@ -86,8 +86,7 @@ public sealed record ProtoEnumValueModel
     public string? Description { get; init; }
 
     /// <summary>
-    /// Only Name and Value are compared. ProtoName and Description changes are invisible to
-    /// equality and to the enum's Values comparison.
+    /// Every property is compared; the hash covers Name and Value only.
     /// </summary>
     public bool Equals(ProtoEnumValueModel? other)
     {
@@ -96,7 +95,7 @@ public sealed record ProtoEnumValueModel
             return false;
         }
 
-        return Name == other.Name && Value == other.Value;
+        return Name == other.Name && Value == other.Value && ProtoName == other.ProtoName && Description == other.Description;
     }
 
     public override int GetHashCode() => HashCode.Combine(Name, Value);

@@ -51,9 +51,7 @@ public sealed record ProtoFieldModel
     public bool IsNestedMessage { get; init; }
 
     /// <summary>
-    /// Only PropertyName, FieldNumber and TypeName count toward equality. A change to
-    /// ProtoFieldName, ProtoTypeName, IsNullable, IsList, ElementTypeName or IsNestedMessage alone
-    /// makes two models equal, so incremental caching may skip the change.
+    /// Every property counts toward equality, so incremental caching sees a change to any of them.
     /// </summary>
     public bool Equals(ProtoFieldModel? other)
     {
@@ -62,7 +60,9 @@ public sealed record ProtoFieldModel
             return false;
         }
 
-        return PropertyName == other.PropertyName && FieldNumber == other.FieldNumber && TypeName == other.TypeName;
+        return PropertyName == other.PropertyName && FieldNumber == other.FieldNumber && TypeName == other.TypeName &&
+               ProtoFieldName == other.ProtoFieldName && ProtoTypeName == other.ProtoTypeName && IsNullable == other.IsNullable &&
+               IsList == other.IsList && ElementTypeName == other.ElementTypeName && IsNestedMessage == other.IsNestedMessage;
     }
 
     /// <summary>

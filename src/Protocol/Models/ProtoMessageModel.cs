@@ -28,17 +28,17 @@ public sealed record ProtoMessageModel
     public required EquatableArray<ProtoFieldModel> Fields { get; init; }
 
     /// <summary>
-    /// 相等性比较仅基于 <see cref="FullTypeName"/> 和 <see cref="Fields"/>。
+    /// 相等性比较基于全部属性，哈希仅基于 <see cref="FullTypeName"/>。
     /// </summary>
     public bool Equals(ProtoMessageModel? other)
     {
-        // Equality ignores Namespace, ClassName, ProtoName and Description, so two models that
-        // differ only in those count as equal. Hashing only FullTypeName keeps equal models on
-        // equal hashes, since equal models always share it.
+        // Hashing only FullTypeName keeps equal models on equal hashes, since equal models always
+        // share it.
         if (other is null) return false;
         // Fields compares through EquatableArray's == operator, so whether arrays match by element
         // contents or by reference depends on that type's operator.
-        return FullTypeName == other.FullTypeName && Fields == other.Fields;
+        return FullTypeName == other.FullTypeName && Namespace == other.Namespace && ClassName == other.ClassName &&
+               ProtoName == other.ProtoName && Description == other.Description && Fields == other.Fields;
     }
 
     /// <inheritdoc/>
