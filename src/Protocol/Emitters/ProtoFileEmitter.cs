@@ -169,9 +169,9 @@ public static class ProtoFileEmitter
 
         foreach (var key in allKeys)
         {
-            // Generate namespace prefix from assembly name (not from proto name)
-            var namespacePrefix = GenerateFilePrefix(key.Assembly);
-            var fileName = GenerateFileName(key.Namespace, namespacePrefix);
+            // Generate file prefix from assembly name (not from proto name)
+            var filePrefix = GenerateFilePrefix(key.Assembly);
+            var fileName = GenerateFileName(key.Namespace, filePrefix);
 
             // Handle file name conflicts
             if (usedFileNames.Contains(fileName))
