@@ -31,7 +31,6 @@ public static class ProtoContractAnalyzer
         // attribute here.
         var attr = context.Attributes[0];
         var protoName = AttributeAnalyzer.GetNamedArgument<string>(attr, "Name") ?? typeSymbol.Name;
-        string? description = null;
 
         var fields = new List<ProtoFieldModel>();
         foreach (var member in typeSymbol.GetMembers())
@@ -62,7 +61,7 @@ public static class ProtoContractAnalyzer
             ClassName = typeSymbol.Name,
             FullTypeName = typeSymbol.ToDisplayString(),
             ProtoName = protoName,
-            Description = description,
+            Description = null,
             Fields = new EquatableArray<ProtoFieldModel>(fields.OrderBy(f => f.FieldNumber).ToArray()),
         };
     }
@@ -100,9 +99,8 @@ public static class ProtoContractAnalyzer
         {
             if (namedType.IsGenericType)
             {
-                var genericType = namedType.ConstructedFrom;
                 // For int? the underlying int is analysed and the field is marked nullable.
-                if (genericType.ToDisplayString() == "System.Nullable<T>")
+                if (namedType.ConstructedFrom.ToDisplayString() == "System.Nullable<T>")
                 {
                     isNullable = true;
                     actualType = namedType.TypeArguments[0];
